@@ -70,7 +70,7 @@ namespace AutoLogon
 			sArguments=sArguments+" /RL HIGHEST";
 			ProcessStartInfo psiSchtasks=new ProcessStartInfo("schtasks.exe",sArguments);
 			psiSchtasks.WindowStyle=ProcessWindowStyle.Minimized;
-			Process.Start(psiSchtasks);
+			Process.Start(psiSchtasks)?.Dispose();
 		}
 		
 		/// <summary>
@@ -81,7 +81,7 @@ namespace AutoLogon
 			const string _OPTIONS="/Delete /TN \"ClearLastLoggedOnUserInfos\" /F";
 			ProcessStartInfo psiSchtasks=new ProcessStartInfo("schtasks.exe",_OPTIONS);
 			psiSchtasks.WindowStyle=ProcessWindowStyle.Minimized;
-			Process.Start(psiSchtasks);
+			Process.Start(psiSchtasks)?.Dispose();
 		}
 	}
 }

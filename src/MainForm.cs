@@ -291,17 +291,23 @@ namespace AutoLogon
 			
 			// query
 			SelectQuery query=new SelectQuery("SELECT Domain, Name FROM Win32_UserAccount WHERE Disabled=FALSE");
-			ManagementObjectSearcher searcher=new ManagementObjectSearcher(query);
-			// enumerate
-			foreach(ManagementObject oAccount in searcher.Get())
+			using(ManagementObjectSearcher searcher=new ManagementObjectSearcher(query))
+			using(ManagementObjectCollection mocAccounts=searcher.Get())
 			{
-				string sName=(string)oAccount.Properties["Name"].Value;
-				string sDomain=(string)oAccount.Properties["Domain"].Value;
-				gloAccounts.Add(new Object[]{sName,sDomain});
-				cbxUser.Items.Add(sName);
-				if(sName==sCurrent)
+				// enumerate
+				foreach(ManagementObject oAccount in mocAccounts)
 				{
-					iCurrent=cbxUser.Items.Count-1;
+					using(oAccount)
+					{
+						string sName=(string)oAccount.Properties["Name"].Value;
+						string sDomain=(string)oAccount.Properties["Domain"].Value;
+						gloAccounts.Add(new Object[]{sName,sDomain});
+						cbxUser.Items.Add(sName);
+						if(sName==sCurrent)
+						{
+							iCurrent=cbxUser.Items.Count-1;
+						}
+					}
 				}
 			}
 			

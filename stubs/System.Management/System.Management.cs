@@ -4,6 +4,7 @@
 // the others are disabled; the domain is the machine name.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -44,7 +45,7 @@ namespace System.Management
 	/// <summary>
 	/// A management object: an instance of a WMI class.
 	/// </summary>
-	public class ManagementObject
+	public class ManagementObject : Component
 	{
 		/// <summary>
 		/// The object's properties, by name.
@@ -53,9 +54,23 @@ namespace System.Management
 	}
 	
 	/// <summary>
+	/// The objects that a query returns.
+	/// </summary>
+	public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+	{
+		/// <summary>
+		/// Releases the objects.
+		/// </summary>
+		public void Dispose()
+		{
+			Clear();
+		}
+	}
+	
+	/// <summary>
 	/// Runs a query.
 	/// </summary>
-	public class ManagementObjectSearcher
+	public class ManagementObjectSearcher : Component
 	{
 		private SelectQuery query;
 		
@@ -72,7 +87,7 @@ namespace System.Management
 		/// Runs the query.
 		/// </summary>
 		/// <returns>The objects that match, with the selected properties.</returns>
-		public List<ManagementObject> Get()
+		public ManagementObjectCollection Get()
 		{
 			Match mQuery=Regex.Match(query.QueryString,@"^\s*SELECT\s+(.+?)\s+FROM\s+(\w+)(?:\s+WHERE\s+(\w+)\s*=\s*(\w+))?\s*$",RegexOptions.IgnoreCase);
 			if(!mQuery.Success) throw new ArgumentException("Invalid query: "+query.QueryString);
@@ -82,7 +97,7 @@ namespace System.Management
 			// login shells
 			HashSet<string> hsShells=new HashSet<string>(File.ReadAllLines("/etc/shells").Select(s => s.Trim()).Where(s => s.Length>0 && !s.StartsWith("#")));
 			
-			List<ManagementObject> loObjects=new List<ManagementObject>();
+			ManagementObjectCollection loObjects=new ManagementObjectCollection();
 			foreach(string sLine in File.ReadAllLines("/etc/passwd"))
 			{
 				// name:password:uid:gid:comment:home:shell
