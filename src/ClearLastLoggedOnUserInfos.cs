@@ -65,7 +65,7 @@ namespace AutoLogon
 		/// </summary>
 		public void TaskCreate()
 		{
-			const string _OPTIONS="/Create /RU system /SC ONLOGON /TN \"ClearLastLoggedOnUserInfos\" /F";
+			const string _OPTIONS="/Create /RU system /SC ONLOGON /TN \""+gsTaskName+"\" /F";
 			string sArguments=_OPTIONS+" /TR \"\\\""+Application.ExecutablePath+"\\\" /clearLastLoggedOnUserInfos\"";
 			sArguments=sArguments+" /RL HIGHEST";
 			ProcessStartInfo psiSchtasks=new ProcessStartInfo("schtasks.exe",sArguments);
@@ -78,7 +78,7 @@ namespace AutoLogon
 		/// </summary>
 		public void TaskDelete()
 		{
-			const string _OPTIONS="/Delete /TN \"ClearLastLoggedOnUserInfos\" /F";
+			const string _OPTIONS="/Delete /TN \""+gsTaskName+"\" /F";
 			ProcessStartInfo psiSchtasks=new ProcessStartInfo("schtasks.exe",_OPTIONS);
 			psiSchtasks.WindowStyle=ProcessWindowStyle.Minimized;
 			Process.Start(psiSchtasks)?.Dispose();
