@@ -321,7 +321,7 @@ namespace AutoLogon
 		/// <returns>The account name.</returns>
 		string getSelectedAccount_name()
 		{
-			return ((string)getSelectedAccountProperty(0));
+			return (string)getSelectedAccountProperty(0);
 		}
 		
 		/// <summary>
@@ -330,23 +330,23 @@ namespace AutoLogon
 		/// <returns>The account domain.</returns>
 		string getSelectedAccount_domain()
 		{
-			return ((string)getSelectedAccountProperty(1));
+			return (string)getSelectedAccountProperty(1);
 		}
 
 		/// <summary>
 		/// Gets a property of the selected account.
 		/// </summary>
-		/// <param name="nRow">iRow: 0=name, 1=domain</param>
+		/// <param name="iRow">0=name, 1=domain</param>
 		/// <returns></returns>
-		object getSelectedAccountProperty(int nRow)
+		object getSelectedAccountProperty(int iRow)
 		{
 			// get account
 			int iAccount=cbxUser.SelectedIndex;
 			if(iAccount<0) throw new Exception("cbxUser.SelectedIndex<0");
-			object[] asAccount=(object[])gloAccounts[iAccount];
+			object[] asAccount=gloAccounts[iAccount];
 			
 			// return 
-			return asAccount[nRow];
+			return asAccount[iRow];
 		}
 		
 		/// <summary>
@@ -361,12 +361,12 @@ namespace AutoLogon
 			string sRegeditLastKeyPath=".\\"+rkRoot.Name+"\\"+sSubKey;
 			
 			// kill regedit if any in same session (regedit is single instance)
-			Process _psCurrent=Process.GetCurrentProcess();
-			foreach(Process _psI in Process.GetProcessesByName("regedit"))
+			Process psCurrent=Process.GetCurrentProcess();
+			foreach(Process psRegedit in Process.GetProcessesByName("regedit"))
 			{
-				if(_psI.SessionId==_psCurrent.SessionId)
+				if(psRegedit.SessionId==psCurrent.SessionId)
 				{
-					_psI.Kill();
+					psRegedit.Kill();
 				}
 			}
 			
